@@ -416,6 +416,9 @@ namespace ASPNET.StarterKit.Portal.Service
         /// changing every caller along with LinkService.
         /// </summary>
         Portal_Link[] FinaAll();
+        /// <summary>
+        /// Returns an array, so one module can hold any number of links.
+        /// </summary>
         Portal_Link[] FindByModuleID(int ModuleID);
         void Create(Portal_Link link);
         void Save(Portal_Link link);
@@ -454,6 +457,7 @@ namespace ASPNET.StarterKit.Portal.Service
         /// <summary>
         /// Roles are grouped by portal, not by module, so this lookup takes a PortalID where the
         /// other record types use a ModuleID.
+        /// Roles are grouped by portal; this returns every role for one portal ID.
         /// </summary>
         Portal_Role[] FindByPortalID(int PortalID);
         void Create(Portal_Role role);
@@ -462,6 +466,9 @@ namespace ASPNET.StarterKit.Portal.Service
         void DeleteAll();
         void Update(Portal_Role role);
     }
+    /// <summary>
+    /// Mirrors IRoleDataAccess member for member, so callers see the same role operations.
+    /// </summary>
     public interface IRoleService
     {
         Portal_Role[] FindAll();
@@ -517,6 +524,7 @@ namespace ASPNET.StarterKit.Portal.Service
 		/// <summary>
 		/// This returns every user stored under the given address, so the result can hold more than
 		/// one entry.
+		/// Returns an array, so the contract allows several users to share one e-mail address.
 		/// </summary>
 		Portal_User [] FindByEmail(String Email);
 		/// <summary>
@@ -530,6 +538,10 @@ namespace ASPNET.StarterKit.Portal.Service
 		void DeleteAll();
 		void Update(Portal_User user);
 	}
+	/// <summary>
+	/// Mirrors IUserDataAccess member for member, including both the array and single-user e-mail
+	/// lookups.
+	/// </summary>
 	public interface IUserService
 	{
 		Portal_User[] FindAll();

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using NHibernate.Expression;
+using NHibernate.Criterion;
 using Castle.ActiveRecord;
 
 namespace ASPNET.StarterKit.Portal.Model

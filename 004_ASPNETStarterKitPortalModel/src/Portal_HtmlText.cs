@@ -1,5 +1,5 @@
 using Castle.ActiveRecord;
-using NHibernate.Expression;
+using NHibernate.Criterion;
 
 namespace ASPNET.StarterKit.Portal.Model
 {

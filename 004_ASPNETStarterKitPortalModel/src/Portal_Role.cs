@@ -1,6 +1,6 @@
 using System.Collections;
 using Castle.ActiveRecord;
-using NHibernate.Expression;
+using NHibernate.Criterion;
 using NHibernate;
 
 namespace ASPNET.StarterKit.Portal.Model
