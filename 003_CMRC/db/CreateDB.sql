@@ -12,7 +12,7 @@ CREATE TABLE [Portal_Announcements] (
 	[MobileMoreLink] nvarchar(150) NULL,
 	[ExpireDate] datetime NULL,
 	[Description] nvarchar(2000) NULL
-)
+);
 CREATE TABLE [Portal_Contacts] (
 	[ItemID] int NOT NULL PRIMARY KEY,
 	[ModuleID] int NOT NULL,
@@ -23,7 +23,7 @@ CREATE TABLE [Portal_Contacts] (
 	[Email] nvarchar(100) NULL,
 	[Contact1] nvarchar(250) NULL,
 	[Contact2] nvarchar(250) NULL
-)
+);
 CREATE TABLE [Portal_Discussion] (
 	[ItemID] int NOT NULL PRIMARY KEY,
 	[ModuleID] int NOT NULL,
@@ -32,7 +32,7 @@ CREATE TABLE [Portal_Discussion] (
 	[Body] nvarchar(3000) NULL,
 	[DisplayOrder] nvarchar(750) NULL,
 	[CreatedByUser] nvarchar(100) NULL
-)
+);
 CREATE TABLE [Portal_Documents] (
 	[ItemID] int NOT NULL PRIMARY KEY,
 	[ModuleID] int NOT NULL,
@@ -44,7 +44,7 @@ CREATE TABLE [Portal_Documents] (
 	[Content] image NULL,
 	[ContentType] nvarchar(50) NULL,
 	[ContentSize] int NULL
-)
+);
 CREATE TABLE [Portal_Events] (
 	[ItemID] int NOT NULL PRIMARY KEY,
 	[ModuleID] int NOT NULL,
@@ -54,13 +54,13 @@ CREATE TABLE [Portal_Events] (
 	[WhereWhen] nvarchar(150) NULL,
 	[Description] nvarchar(2000) NULL,
 	[ExpireDate] datetime NULL
-)
+);
 CREATE TABLE [Portal_HtmlText] (
 	[ModuleID] int NOT NULL PRIMARY KEY,
 	[DesktopHtml] ntext NULL,
 	[MobileSummary] ntext NULL,
 	[MobileDetails] ntext NULL
-)
+);
 CREATE TABLE [Portal_Links] (
 	[ItemID] int NOT NULL PRIMARY KEY,
 	[ModuleID] int NOT NULL,
@@ -71,22 +71,22 @@ CREATE TABLE [Portal_Links] (
 	[MobileUrl] nvarchar(250) NULL,
 	[ViewOrder] int NULL,
 	[Description] nvarchar(2000) NULL
-)
+);
 CREATE TABLE [Portal_Roles] (
 	[RoleID] int NOT NULL PRIMARY KEY,
 	[PortalID] int NOT NULL,
 	[RoleName] nvarchar(50) NULL
-)
+);
 CREATE TABLE [Portal_Users] (
 	[UserID] int NOT NULL PRIMARY KEY,
 	[Name] nvarchar(50) NULL,
 	[Password] nvarchar(20) NULL,
 	[Email] nvarchar(100) NULL
-)
+);
 CREATE TABLE [Portal_UserRoles] (
 	[UserID] int NOT NULL,
 	[RoleID] int NOT NULL
-)
+);
 GO
 CREATE LOGIN [~~##PRTLStarterKitUser##~~] WITH PASSWORD = '~~##PRTLUserPWD##~~'
 GO
