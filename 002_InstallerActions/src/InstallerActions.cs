@@ -380,6 +380,7 @@ namespace InstallerActions{
 				// The chosen instance, such as HOST\INST, replaces every "localhost" in
 				// web.config, because WEB_CONFIG_INSTANCE_TOKEN is used as the pattern.
 				string strInstance = f.strDBInstanceName;
+				savedState[KEY_DB_INSTANCE] = strInstance;
 				string strWebConfig = Path.Combine(Context.Parameters[KEY_PATH], strApplicationName + "\\web.config");
 				UpdateFile(strWebConfig, WEB_CONFIG_INSTANCE_TOKEN, strInstance);
 
