@@ -37,6 +37,8 @@ namespace Portal.Tests
             while ((line = _server.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
             {
             }
+            if (line == null)
+                throw new Exception("The SQL Server stand-in did not start: " + dll);
 
         }
 
