@@ -149,6 +149,14 @@ namespace Castle.ActiveRecord
             return array;
         }
 
+        private static ICriteria Criteria(ISession session, Type type, ICriterion[] criteria)
+        {
+            ICriteria query = session.CreateCriteria(type);
+            foreach (ICriterion criterion in criteria)
+                query.Add(criterion);
+            return query;
+        }
+
         public static Array FindAll(Type type)
         {
             return FindAll(type, new Order[0]);
@@ -163,9 +171,7 @@ namespace Castle.ActiveRecord
         {
             using (ISession session = OpenSession())
             {
-                ICriteria query = session.CreateCriteria(type);
-                foreach (ICriterion criterion in criteria)
-                    query.Add(criterion);
+                ICriteria query = Criteria(session, type, criteria);
                 foreach (Order order in orders)
                     query.AddOrder(order);
                 return ToArray(type, query.List());
@@ -193,20 +199,22 @@ namespace Castle.ActiveRecord
         {
             using (ISession session = OpenSession())
             {
-                ICriteria query = session.CreateCriteria(type);
-                foreach (ICriterion criterion in criteria)
-                    query.Add(criterion);
-                return query.UniqueResult();
+                return Criteria(session, type, criteria).UniqueResult();
+            }
+        }
+
+        private static void Write(Action<ISession> write)
+        {
+            using (ISession session = OpenSession())
+            {
+                write(session);
+                session.Flush();
             }
         }
 
         public static void Create(object record)
         {
-            using (ISession session = OpenSession())
-            {
-                session.Save(record);
-                session.Flush();
-            }
+            Write(session => session.Save(record));
         }
 
         /// <summary>
@@ -215,29 +223,17 @@ namespace Castle.ActiveRecord
         /// </summary>
         public static void Save(object record)
         {
-            using (ISession session = OpenSession())
-            {
-                session.SaveOrUpdate(record);
-                session.Flush();
-            }
+            Write(session => session.SaveOrUpdate(record));
         }
 
         public static void Update(object record)
         {
-            using (ISession session = OpenSession())
-            {
-                session.Update(record);
-                session.Flush();
-            }
+            Write(session => session.Update(record));
         }
 
         public static void Delete(object record)
         {
-            using (ISession session = OpenSession())
-            {
-                session.Delete(record);
-                session.Flush();
-            }
+            Write(session => session.Delete(record));
         }
 
         /// <summary>
@@ -246,11 +242,7 @@ namespace Castle.ActiveRecord
         /// </summary>
         public static void DeleteAll(Type type)
         {
-            using (ISession session = OpenSession())
-            {
-                session.Delete("from " + type.FullName);
-                session.Flush();
-            }
+            Write(session => session.Delete("from " + type.FullName));
         }
 
         /// <summary>
