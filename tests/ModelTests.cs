@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.Linq;
 using ASPNET.StarterKit.Portal.Model;
@@ -173,6 +174,11 @@ namespace Portal.Tests
             Assert.Equal(new[] { 1, 2 }, roles.FindByPortalID(0).Select(r => r.RoleID).OrderBy(i => i));
             Assert.Equal(new[] { "ana", "ben" }, roles.Find(1).Users.Cast<Portal_User>().Select(u => u.Name).OrderBy(n => n));
             Assert.Equal(new[] { "role1" }, users.Find(2).Roles.Cast<Portal_Role>().Select(r => r.RoleName));
+            Portal_User cy = User(3, "cy", "cy@example.org");
+            cy.Roles = new ArrayList { roles.Find(2) };
+            users.Create(cy);
+            Assert.Equal(new[] { "cy" }, roles.Find(2).Users.Cast<Portal_User>().Select(u => u.Name));
+            Assert.Equal(new[] { "role2" }, users.Find(3).Roles.Cast<Portal_Role>().Select(r => r.RoleName));
             roles.Delete(roles.Find(1));
             Assert.Empty(users.Find(2).Roles);
         }

@@ -4,7 +4,9 @@
 // mapping XML is generated from the attributes, and each call runs in a session of its own.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using NHibernate;
@@ -203,6 +205,21 @@ namespace Castle.ActiveRecord
             }
         }
 
+        /// <summary>
+        /// A many-to-many list is mapped as a bag of object, so a list of another kind, such as an
+        /// ArrayList, is copied into a List&lt;object&gt; before it is written.
+        /// </summary>
+        private static object WithObjectLists(object record)
+        {
+            foreach (PropertyInfo property in record.GetType().GetProperties())
+            {
+                IList list = property.GetValue(record, null) as IList;
+                if (list != null && !(list is IList<object>) && Attribute.IsDefined(property, typeof(HasAndBelongsToManyAttribute)))
+                    property.SetValue(record, list.Cast<object>().ToList(), null);
+            }
+            return record;
+        }
+
         private static void Write(Action<ISession> write)
         {
             using (ISession session = OpenSession())
@@ -214,7 +231,7 @@ namespace Castle.ActiveRecord
 
         public static void Create(object record)
         {
-            Write(session => session.Save(record));
+            Write(session => session.Save(WithObjectLists(record)));
         }
 
         /// <summary>
@@ -223,12 +240,12 @@ namespace Castle.ActiveRecord
         /// </summary>
         public static void Save(object record)
         {
-            Write(session => session.SaveOrUpdate(record));
+            Write(session => session.SaveOrUpdate(WithObjectLists(record)));
         }
 
         public static void Update(object record)
         {
-            Write(session => session.Update(record));
+            Write(session => session.Update(WithObjectLists(record)));
         }
 
         public static void Delete(object record)
