@@ -2,14 +2,16 @@
  * Example host for the installer's custom action. It makes the calls an installer makes:
  * "install" runs Install and then Commit with one saved state (Rollback when Install throws), and
  * "uninstall" runs Uninstall. The /NAME=value arguments become Context.Parameters, as
- * CustomActionData does. The saved state is kept in InstallerActions.InstallState in the current
- * directory from install to uninstall.
+ * CustomActionData does. Before Install it creates the HKLM subkey named by /REGISTRY_KEY, as the
+ * installer's own registry entries do. The saved state is kept in InstallerActions.InstallState in
+ * the current directory from install to uninstall.
  */
 using System;
 using System.Collections;
 using System.Configuration.Install;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using Microsoft.Win32;
 
 namespace InstallerHost{
 	class Program{
@@ -27,6 +29,8 @@ namespace InstallerHost{
 			Hashtable savedState = new Hashtable();
 			try{
 				if(args[0] == "install"){
+					if(!string.IsNullOrEmpty(ia.Context.Parameters["REGISTRY_KEY"]))
+						Registry.LocalMachine.CreateSubKey(ia.Context.Parameters["REGISTRY_KEY"]).Close();
 					Console.WriteLine("Install");
 					try{
 						ia.Install(savedState);
