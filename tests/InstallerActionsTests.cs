@@ -40,11 +40,8 @@ namespace Portal.Tests
         static string NewInstallFolder()
         {
             string dir = PrtlTests.NewFolder();
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Portal.sln")))
-                root = Path.GetDirectoryName(root);
             Directory.CreateDirectory(Path.Combine(dir, "Setup"));
-            foreach (string file in Directory.GetFiles(Path.Combine(root, "002_InstallerActions", "Setup")))
+            foreach (string file in Directory.GetFiles(Path.Combine(SqlServerFixture.RepoRoot(), "002_InstallerActions", "Setup")))
                 File.Copy(file, Path.Combine(dir, "Setup", Path.GetFileName(file)));
             Directory.CreateDirectory(Path.Combine(dir, "Portal", "DesktopModules"));
             File.WriteAllText(Path.Combine(dir, "Portal", "web.config"), "<location path=\"%APP_PATH_TO_REPLACE%\" />");

@@ -39,7 +39,6 @@ namespace Portal.Tests
             }
             if (line == null)
                 throw new Exception("The SQL Server stand-in did not start: " + dll);
-
         }
 
         private bool _modelReady;
