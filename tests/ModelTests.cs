@@ -166,13 +166,20 @@ namespace Portal.Tests
                 roles.Create(role);
             }
 
+            // Both lists are kept in step and both records saved: the membership is stored once.
             Portal_Role admins = roles.Find(1);
-            admins.Users.Add(users.Find(1));
-            admins.Users.Add(users.Find(2));
-            roles.Save(admins);
+            foreach (int id in new[] { 1, 2 })
+            {
+                Portal_User user = users.Find(id);
+                admins.Users.Add(user);
+                user.Roles.Add(admins);
+                roles.Save(admins);
+                users.Save(user);
+            }
 
             Assert.Equal(new[] { 1, 2 }, roles.FindByPortalID(0).Select(r => r.RoleID).OrderBy(i => i));
             Assert.Equal(new[] { "ana", "ben" }, roles.Find(1).Users.Cast<Portal_User>().Select(u => u.Name).OrderBy(n => n));
+            Assert.Equal(2, ActiveRecordBase.ExecuteQuery(new SqlExecuteScalar("select count(*) from Portal_UserRoles", typeof(Portal_Role))));
             Assert.Equal(new[] { "role1" }, users.Find(2).Roles.Cast<Portal_Role>().Select(r => r.RoleName));
             Portal_User cy = User(3, "cy", "cy@example.org");
             cy.Roles = new ArrayList { roles.Find(2) };
@@ -260,7 +267,9 @@ namespace Portal.Tests
             Assert.Equal("reply", single["Title"]);
             Assert.Equal(1, single["PrevMessageID"]);
             Assert.Equal(4, single["NextMessageID"]);
-            Assert.ThrowsAny<Exception>(() => Portal_Discussion.GetPrevMessageID(1));
+            // The first and the last message of the module have no neighbour on one side.
+            Assert.Equal(0, Portal_Discussion.GetSingleMessage(1).Tables[0].Rows[0]["PrevMessageID"]);
+            Assert.Equal(0, Portal_Discussion.GetSingleMessage(2).Tables[0].Rows[0]["NextMessageID"]);
         }
 
         [Fact]

@@ -84,8 +84,8 @@ CREATE TABLE [Portal_Users] (
 	[Email] nvarchar(100) NULL
 );
 CREATE TABLE [Portal_UserRoles] (
-	[UserID] int NOT NULL,
-	[RoleID] int NOT NULL
+	[UserID] int NOT NULL REFERENCES [Portal_Users] ([UserID]) ON DELETE CASCADE,
+	[RoleID] int NOT NULL REFERENCES [Portal_Roles] ([RoleID]) ON DELETE CASCADE
 );
 GO
 CREATE LOGIN [~~##PRTLStarterKitUser##~~] WITH PASSWORD = '~~##PRTLUserPWD##~~'

@@ -119,24 +119,22 @@ namespace ASPNET.StarterKit.Portal.Model
 
         /// <summary>
         /// The previous message is the one with the nearest smaller DisplayOrder in the same
-        /// module, which may belong to another thread. The cast to int fails when there is no
-        /// earlier message.
+        /// module, which may belong to another thread; 0 when there is no earlier message.
         /// </summary>
         public static int GetPrevMessageID(int ItemID)
         {
              SqlExecuteScalar yo = new SqlExecuteScalar("select ItemID from Portal_Discussion  where ModuleID="+GetModuleID(ItemID)+" and  DISPLAYORDER < '"+QuoteLiteral(GetDisplayOrder(ItemID))+"' order by DISPLAYORDER desc", typeof (Portal_Discussion));
-            return (int)ActiveRecordBase.ExecuteQuery(yo);
+            return Convert.ToInt32(ActiveRecordBase.ExecuteQuery(yo));
         }
 
         /// <summary>
-        /// Same as GetPrevMessageID in the other direction; the cast fails on the last message in
-        /// the module.
+        /// Same as GetPrevMessageID in the other direction; 0 for the last message in the module.
         /// </summary>
         public static int GetNextMessageID(int ItemID)
         {
             
             SqlExecuteScalar yo = new SqlExecuteScalar("select ItemID from Portal_Discussion  where ModuleID="+GetModuleID(ItemID)+" and  DISPLAYORDER > '"+QuoteLiteral(GetDisplayOrder(ItemID))+"' order by DISPLAYORDER asc", typeof (Portal_Discussion));
-            return (int)ActiveRecordBase.ExecuteQuery(yo);
+            return Convert.ToInt32(ActiveRecordBase.ExecuteQuery(yo));
         }
 
         /// <summary>

@@ -39,10 +39,10 @@ namespace ASPNET.StarterKit.Portal.Model
         }
 
         /// <summary>
-        /// Both sides map the same join table; when changing membership, keep this list and the
-        /// user's Roles list in step, or the saved rows depend on which side is flushed.
+        /// Both sides map the same join table. This side is the inverse one: membership rows are
+        /// written through the user's Roles list, so keep that list in step with this one.
         /// </summary>
-        [HasAndBelongsToMany(typeof(Portal_User), Table="Portal_UserRoles", ColumnKey="RoleID", ColumnRef="UserID")]
+        [HasAndBelongsToMany(typeof(Portal_User), Table="Portal_UserRoles", ColumnKey="RoleID", ColumnRef="UserID", Inverse=true)]
         public IList Users
         {
             get { return _user; }

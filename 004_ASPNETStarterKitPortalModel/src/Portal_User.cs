@@ -49,7 +49,8 @@ namespace ASPNET.StarterKit.Portal.Model
         }
         
         /// <summary>
-        /// Mirrors Portal_Role.Users over the same join table with the key columns swapped.
+        /// Mirrors Portal_Role.Users over the same join table with the key columns swapped; this
+        /// side writes the membership rows.
         /// </summary>
         [HasAndBelongsToMany(typeof(Portal_Role), Table="Portal_UserRoles", ColumnKey="UserID", ColumnRef="RoleID")]
         public IList Roles

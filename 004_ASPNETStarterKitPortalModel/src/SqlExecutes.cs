@@ -105,10 +105,10 @@ namespace ASPNET.StarterKit.Portal.Model
         public override object Execute(NHibernate.ISession session)
         {
             SqlConnection connection = (SqlConnection)session.Connection;
+            IDbCommand command = session.Connection.CreateCommand();
 
             try
             {
-                IDbCommand command = session.Connection.CreateCommand();
                 command.CommandText = CommandText;
 
                 // Returns the first column of the first row, null when there are no rows, or
@@ -117,6 +117,7 @@ namespace ASPNET.StarterKit.Portal.Model
             }
             finally
             {
+                command.Dispose();
             }
         }
     }

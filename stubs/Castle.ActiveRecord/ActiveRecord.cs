@@ -70,6 +70,11 @@ namespace Castle.ActiveRecord
         public string Table { get; set; }
         public string ColumnKey { get; set; }
         public string ColumnRef { get; set; }
+
+        /// <summary>
+        /// The other side of the relation writes the join rows.
+        /// </summary>
+        public bool Inverse { get; set; }
     }
 
     /// <summary>
@@ -115,8 +120,8 @@ namespace Castle.ActiveRecord
                 }
                 HasAndBelongsToManyAttribute many = (HasAndBelongsToManyAttribute) Attribute.GetCustomAttribute(property, typeof(HasAndBelongsToManyAttribute));
                 if (many != null)
-                    xml.AppendFormat("<bag name=\"{0}\" table=\"{1}\" lazy=\"false\"><key column=\"{2}\"/><many-to-many class=\"{3}\" column=\"{4}\"/></bag>",
-                        property.Name, many.Table, many.ColumnKey, many.MapType.AssemblyQualifiedName, many.ColumnRef);
+                    xml.AppendFormat("<bag name=\"{0}\" table=\"{1}\" lazy=\"false\" inverse=\"{5}\"><key column=\"{2}\"/><many-to-many class=\"{3}\" column=\"{4}\"/></bag>",
+                        property.Name, many.Table, many.ColumnKey, many.MapType.AssemblyQualifiedName, many.ColumnRef, many.Inverse ? "true" : "false");
             }
             xml.Append("</class></hibernate-mapping>");
             return xml.ToString();
@@ -254,8 +259,8 @@ namespace Castle.ActiveRecord
         }
 
         /// <summary>
-        /// Deletes record by record through the session, so the join rows of their collections go
-        /// with them.
+        /// Deletes record by record through the session, so the join rows of the collections that
+        /// they write go with them.
         /// </summary>
         public static void DeleteAll(Type type)
         {

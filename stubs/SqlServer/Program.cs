@@ -55,7 +55,8 @@ static class Server
 
     public static SqliteConnection Open(string db)
     {
-        var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = FileOf(db), Pooling = false }.ToString());
+        // Foreign keys are enforced, as SQL Server does.
+        var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = FileOf(db), Pooling = false, ForeignKeys = true }.ToString());
         c.Open();
         if (!db.Equals("master", StringComparison.OrdinalIgnoreCase)) Exec(c, "attach database @a as master", FileOf("master"));
         c.CreateFunction<object, object, object>("left", (s, n) =>
