@@ -3,6 +3,9 @@ using System.Collections;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
@@ -71,19 +74,20 @@ namespace Portal.Tests
             Assert.Equal("<location path=\"/Portal\" />", File.ReadAllText(Path.Combine(dir, "Portal", "web.config")));
             Assert.Equal("RelPath = \"Default.aspx\"\n", File.ReadAllText(Path.Combine(dir, "Portal", "PortalCSVS.csproj")));
             Assert.Contains("\"Portal\", \"http://localhost/Portal/Portal.csproj\"", File.ReadAllText(Path.Combine(dir, "PortalCSVS.sln")));
-            string grant = File.ReadAllText(Path.Combine(dir, "Setup", "PortalDB_GrantPermissions_ForLocal.sql"));
-            Assert.DoesNotContain("ID_TOKEN", grant);
-            Assert.Contains("PORTALTEST\\ASPNET", grant);
+            // A copy-only install runs no database script, so the grant script is left as shipped.
+            Assert.Contains("ID_TOKEN", File.ReadAllText(Path.Combine(dir, "Setup", "PortalDB_GrantPermissions_ForLocal.sql")));
         }
 
         [Fact]
-        public void CommitOnNet11TurnsOffRequestValidationInEditHtml()
+        public void InstallWithoutAVirtualDirectoryGrantsTheCurrentUserAndCommitOnNet11TurnsOffRequestValidation()
         {
             string dir = NewInstallFolder();
             InstallerActions.InstallerActions ia = NewAction(dir, "IS_SQL_LOCAL", "False", "INSTALL_VDIR", "0", "NET1_1", "1.1");
             Hashtable state = new Hashtable();
             ia.Install(state);
 
+            Assert.Contains("N'" + Environment.GetEnvironmentVariable("USERDOMAIN") + "\\" + Environment.GetEnvironmentVariable("USERNAME") + "';",
+                File.ReadAllText(Path.Combine(dir, "Setup", "PortalDB_GrantPermissions_ForLocal.sql")));
             // Commit ends by opening readme.htm through the shell, which Mono's shell execute
             // can't do here; the EditHtml.aspx edit comes before it.
             try { ia.Commit(state); }
@@ -120,6 +124,51 @@ namespace Portal.Tests
             NewAction(dir).Uninstall(state);
 
             Assert.Null(Registry.LocalMachine.OpenSubKey(key));
+        }
+
+        static T Field<T>(InstallerActions.SelectDB form, string name)
+        {
+            return (T)typeof(InstallerActions.SelectDB).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        [Fact]
+        public void SelectDBListsTheLocalInstancesAndTestsOnlyASelectedOne()
+        {
+            // No SQL Server key: the list is empty, and a test fails and gives the cursor back.
+            using (InstallerActions.SelectDB f = new InstallerActions.SelectDB())
+            {
+                f.Show();
+                Assert.Empty(Field<ComboBox>(f, "lstInstances").Items);
+                // Closes the test's message box once it shows.
+                Timer close = new Timer();
+                close.Tick += (s, e) => { foreach (Form open in Application.OpenForms.Cast<Form>().Where(form => form != f).ToArray()) open.Close(); };
+                close.Start();
+                Field<Button>(f, "btnTestConnection").PerformClick();
+                close.Stop();
+                Assert.Equal(Cursors.Default, f.Cursor);
+                Assert.False(Field<Button>(f, "btnInstall").Enabled);
+            }
+
+            // Two installed instances, of which only inst2 has a key of its own (Mono keeps key names
+            // in lower case).
+            string key = @"SOFTWARE\Microsoft\Microsoft SQL Server";
+            using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(key))
+            {
+                rk.SetValue("InstalledInstances", new[] { "inst1", "inst2" });
+                rk.CreateSubKey("inst2").Close();
+            }
+            try
+            {
+                using (InstallerActions.SelectDB f = new InstallerActions.SelectDB())
+                {
+                    f.Show();
+                    Assert.Equal(new object[] { "localhost", Environment.MachineName.ToUpper() + @"\inst2" }, Field<ComboBox>(f, "lstInstances").Items.Cast<object>());
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(key);
+            }
         }
 
         [Fact]

@@ -122,10 +122,6 @@ namespace InstallerActions{
 			strDBDropScript = Path.Combine(Context.Parameters[KEY_PATH], "Setup\\" + strDBName + "_DropDB.sql");
 
 			strDBScriptArray = new string[]{strDBDropScript	,strDBCreateScript	,strDBGrantScript	,strDBCreateTableScriptsScript };
-
-			// Replaces ID_TOKEN in the grant script with the ID returned for this machine;
-			// UpdateFile rewrites the file in place, so later phases see the replaced text.
-			UpdateFile(strDBGrantScript, "ID_TOKEN", Utils.GetASPApplicationID(Environment.GetEnvironmentVariable("COMPUTERNAME")));
 		}
 
 		/// <summary>
@@ -162,6 +158,7 @@ namespace InstallerActions{
 				rk.SetValue(COPY_ONLY , Context.Parameters[REPAIR_COPY_ONLY]);
 				rk.SetValue(INSTALL_VDIR , Context.Parameters[REPAIR_INSTALL_VDIR]);
 				rk.SetValue(KEY_DB_INSTANCE , Context.Parameters[REPAIR_DB_INSTANCE]);
+				rk.Close();
 
 
 			}
@@ -487,7 +484,10 @@ namespace InstallerActions{
 			psi.RedirectStandardOutput = true;
 			psi.RedirectStandardError = true;
 			psi.CreateNoWindow = true;
-			Process proc = Process.Start(psi);
+			using(Process proc = Process.Start(psi)){
+				proc.StandardOutput.ReadToEnd();
+				proc.WaitForExit();
+			}
 
 		}
 

@@ -29,9 +29,9 @@ namespace InstallerActions{
                 
 				string[] Instances = new String[]{};
                 
-				// Opens this machine's registry through the remote-registry API, using the
-				// upper-cased machine name.
-				using(RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey (RegistryHive.LocalMachine, ServerName)){
+				// Opens this machine's own registry, so the Remote Registry service is not needed;
+				// the upper-cased machine name prefixes the instance names.
+				using(RegistryKey baseKey = RegistryKey.OpenBaseKey (RegistryHive.LocalMachine, RegistryView.Default)){
 					RegistryKey regKey = baseKey.OpenSubKey (@"SOFTWARE\Microsoft\Microsoft SQL Server");
 					if (regKey == null){
 						// When the newer key is absent, the older key alone means a single default
@@ -85,9 +85,9 @@ namespace InstallerActions{
 			// I used a SqlCommand as it contains a single connection, 
 			// and it was closing the connection. A SqlConnection seems to time out.
 			SqlCommand cmd = new SqlCommand(sql, connection);
-			// Scripts are split at each \nGO, so "A\nGO\nB\nGO" runs "A" and then "\nB", and text
-			// after the last \nGO is not run. One connection serves all batches and is closed in
-			// finally.
+			// Scripts are split at each \nGO, so "A\nGO\nB" runs "A" and then "\nB"; text after the
+			// last \nGO runs as the final batch unless it is blank. One connection serves all
+			// batches and is closed in finally.
 			if(sql.IndexOf("\nGO") > -1){
 				try{
 					connection.Open();
@@ -97,6 +97,10 @@ namespace InstallerActions{
 						// Removing index+3 characters drops the newline and GO; the rest of that
 						// line stays in the next batch.
 						sql = sql.Remove(0,sql.IndexOf("\nGO") + 3);
+					}
+					if(sql.Trim() != ""){
+						cmd.CommandText = sql;
+						cmd.ExecuteNonQuery();
 					}
 				}
 				finally{

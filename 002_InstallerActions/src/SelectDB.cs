@@ -150,7 +150,8 @@ namespace InstallerActions {
 
 		private void btnTestConnection_Click(object sender, System.EventArgs e){
 			this.Cursor = Cursors.WaitCursor;
-			bool bTest = SQLSetup.TestServerConnection(lstInstances.SelectedItem.ToString().Trim());
+			// With no instance in the list nothing is selected, and the test fails.
+			bool bTest = lstInstances.SelectedItem != null && SQLSetup.TestServerConnection(lstInstances.SelectedItem.ToString().Trim());
 			if(bTest)
 				MessageBox.Show("Conexión correcta.", "Conexión con la base de datos correcta.", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			else
