@@ -46,8 +46,8 @@ namespace CMRC
 				string serverName = Environment.MachineName.ToUpper();
 				string[] servers = new string[0];
 
-				using (RegistryKey hive = RegistryKey.OpenRemoteBaseKey(
-					RegistryHive.LocalMachine, serverName))
+				using (RegistryKey hive = RegistryKey.OpenBaseKey(
+					RegistryHive.LocalMachine, RegistryView.Default))
 				{
 				 
 					RegistryKey instanceKey = hive.OpenSubKey(
@@ -141,6 +141,12 @@ namespace CMRC
 						objCmd.CommandText = sql.Substring(0, sql.IndexOf("\nGO"));
 						objCmd.ExecuteNonQuery();
 						sql = sql.Remove(0, sql.IndexOf("\nGO") + 3);
+					}
+					// the text after the last GO is the final command
+					if(sql.Trim() != "")
+					{
+						objCmd.CommandText = sql;
+						objCmd.ExecuteNonQuery();
 					}
 				}
 				catch(Exception e)

@@ -24,7 +24,7 @@ namespace CMRC
 		static Utils()
 		{
 			machineName = System.Environment.GetEnvironmentVariable("COMPUTERNAME"); 
-			pids = new ArrayList(); 
+			pids = ArrayList.Synchronized(new ArrayList()); 
 		}  
 
 		/// <summary>
@@ -63,7 +63,8 @@ namespace CMRC
 
 			ManagementClass shareClass = new ManagementClass(@"\\" + machine + @"\root\CIMV2:Win32_Share");
 			object[] methodArgs = {path, shareName, 0, null, "", null, null};
-			shareClass.InvokeMethod("Create", methodArgs);
+			if(Convert.ToUInt32(shareClass.InvokeMethod("Create", methodArgs)) != 0)
+				throw new ApplicationException(string.Format("Could not create share {0} on {1}", shareName, machine));
 			shareCreated = true;
 			return @"\\" + machine + @"\" + shareName;
 		}
@@ -365,6 +366,8 @@ namespace CMRC
 		private static bool FindNETVersion(RegistryKey key, Version v)
 		{
 			RegistryKey subKey = key.OpenSubKey("v" + v.Major + "." + v.Minor);
+			if(subKey == null)
+				return false;
 			string[] arVersions = subKey.GetValueNames();
 			foreach (string s in arVersions)
 				if (s == v.Build.ToString())

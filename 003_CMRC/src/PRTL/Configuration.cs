@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using CMRC;
 using System.ServiceProcess ;
 using System.Management;
+using System.Security;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
@@ -152,7 +153,7 @@ namespace PRTL
 					}
 				}
 
-				rx = new Regex(@"^([.a-zA-Z_]+)=(.*)$"); 
+				rx = new Regex(@"^([.a-zA-Z_0-9]+)=(.*)$"); 
 				for(int i=0; i<argv.Length; i++)
 				{
 					Match m = rx.Match(argv[i]);
@@ -401,6 +402,11 @@ namespace PRTL
 				Utils.Log(e);
 				throw e;
 			}
+			finally
+			{
+				if(Utils.shareCreated)
+					Utils.DeleteShare(_variables[IIS_SERVER], _tempShareName);
+			}
 		}
 
 		void InstallWebComponents(string webFilesSourcePath, string copyTarget, string webTargetPath, string iisServer, string site, string vdir, string defaultPage ,string webDBString)
@@ -488,7 +494,7 @@ namespace PRTL
 				accountName = accountName.Replace("\"", "");
 			
 			string cacls = "cacls.exe ";
-			string param = Path.Combine(webTargetPath,"PortalCfg.xml") + @" /E /G """ +accountName + @""":F";
+			string param = @"""" + Path.Combine(webTargetPath,"PortalCfg.xml") + @""" /E /G """ +accountName + @""":F";
 
 			try
 			{
@@ -551,7 +557,7 @@ namespace PRTL
 			string validateReqToken = "~~##PRTLValidateReq##~~";
 			string codeLangToken = "~~##PRTLCodeLang##~~";
 
-			string conString1 = "add key=\"ConnectionString\" value=\""+ conString + "\"";
+			string conString1 = "add key=\"ConnectionString\" value=\""+ SecurityElement.Escape(conString) + "\"";
 			string impersonationString = @"identity impersonate=""true"" userName=""{0}"" password=""{1}""";
 			
 			try
@@ -563,7 +569,7 @@ namespace PRTL
                 if (id == null || id == string.Empty)
                     impersonationString = @"identity impersonate=""false""";
                 else
-                    impersonationString = string.Format(impersonationString, id, pwd);
+                    impersonationString = string.Format(impersonationString, SecurityElement.Escape(id), SecurityElement.Escape(pwd));
 
 				UpdateFile(Path.Combine(websourcepath,"Web.config"), impersonationStringToken, impersonationString);
 				UpdateFile(Path.Combine(websourcepath,"Web.config"), virtualDirToken, vdir);
