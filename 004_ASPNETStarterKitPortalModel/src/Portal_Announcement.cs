@@ -101,7 +101,7 @@ namespace ASPNET.StarterKit.Portal.Model
         public static Portal_Announcement Find(int ItemID)
         {
             
-            return (Portal_Announcement) ActiveRecordBase.FindByPrimaryKey(typeof (Portal_Announcement), ItemID);;
+            return (Portal_Announcement) ActiveRecordBase.FindByPrimaryKey(typeof (Portal_Announcement), ItemID);
         }
 
         /// <summary>

@@ -92,8 +92,8 @@ namespace ASPNET.StarterKit.Portal.Model
         /// </summary>
         public static DataSet GetTopLevelMessages(int ModuleID)
         {
-            SqlExecuteDataSet yo = new SqlExecuteDataSet("select ItemID,DisplayOrder,left(DisplayOrder, 23) as Parent,(select count(*) -1  from Portal_Discussion Disc2 where left(Disc2.DisplayOrder,len(rtrim(Disc.DisplayOrder))) = Disc.DisplayOrder) as ChildCount,Title,CreatedByUser,CreatedDate from Portal_Discussion Disc where ModuleID= "+ModuleID+" and (len( DisplayOrder ) / 23 ) = 1 order by ItemID desc", typeof(Portal_Discussion));
-            return (DataSet) ActiveRecordBase.ExecuteQuery(yo);
+            SqlExecuteDataSet query = new SqlExecuteDataSet("select ItemID,DisplayOrder,left(DisplayOrder, 23) as Parent,(select count(*) -1  from Portal_Discussion Disc2 where left(Disc2.DisplayOrder,len(rtrim(Disc.DisplayOrder))) = Disc.DisplayOrder) as ChildCount,Title,CreatedByUser,CreatedDate from Portal_Discussion Disc where ModuleID= "+ModuleID+" and (len( DisplayOrder ) / 23 ) = 1 order by ItemID desc", typeof(Portal_Discussion));
+            return (DataSet) ActiveRecordBase.ExecuteQuery(query);
         }
 
         /// <summary>
@@ -103,8 +103,8 @@ namespace ASPNET.StarterKit.Portal.Model
         public static DataSet GetThreadMessages(string parent)
         {
             // The parent value is quoted here because it is spliced into the SQL text.
-            SqlExecuteDataSet yo = new SqlExecuteDataSet("select ItemID,DisplayOrder,Title,CreatedByUser,CreatedDate,Body from Portal_Discussion where left(DisplayOrder, 23) = '"+QuoteLiteral(parent)+"' and (len( DisplayOrder ) / 23 ) > 1 order by DisplayOrder", typeof (Portal_Discussion));
-            return (DataSet) ActiveRecordBase.ExecuteQuery(yo);
+            SqlExecuteDataSet query = new SqlExecuteDataSet("select ItemID,DisplayOrder,Title,CreatedByUser,CreatedDate,Body from Portal_Discussion where left(DisplayOrder, 23) = '"+QuoteLiteral(parent)+"' and (len( DisplayOrder ) / 23 ) > 1 order by DisplayOrder", typeof (Portal_Discussion));
+            return (DataSet) ActiveRecordBase.ExecuteQuery(query);
         }
 
         /// <summary>
@@ -113,8 +113,8 @@ namespace ASPNET.StarterKit.Portal.Model
         /// </summary>
         public static DataSet GetSingleMessage(int itemId)
         {
-            SqlExecuteDataSet yo = new SqlExecuteDataSet("select ItemID,ModuleID,Title,CreatedByUser,CreatedDate,Body,DisplayOrder,"+GetPrevMessageID(itemId)+" as PrevMessageID,"+GetNextMessageID(itemId)+" as NextMessageID from Portal_Discussion where ItemID="+itemId,typeof (Portal_Discussion));
-            return (DataSet) ActiveRecordBase.ExecuteQuery(yo);
+            SqlExecuteDataSet query = new SqlExecuteDataSet("select ItemID,ModuleID,Title,CreatedByUser,CreatedDate,Body,DisplayOrder,"+GetPrevMessageID(itemId)+" as PrevMessageID,"+GetNextMessageID(itemId)+" as NextMessageID from Portal_Discussion where ItemID="+itemId,typeof (Portal_Discussion));
+            return (DataSet) ActiveRecordBase.ExecuteQuery(query);
         }
 
         /// <summary>
@@ -123,8 +123,8 @@ namespace ASPNET.StarterKit.Portal.Model
         /// </summary>
         public static int GetPrevMessageID(int ItemID)
         {
-             SqlExecuteScalar yo = new SqlExecuteScalar("select ItemID from Portal_Discussion  where ModuleID="+GetModuleID(ItemID)+" and  DISPLAYORDER < '"+QuoteLiteral(GetDisplayOrder(ItemID))+"' order by DISPLAYORDER desc", typeof (Portal_Discussion));
-            return Convert.ToInt32(ActiveRecordBase.ExecuteQuery(yo));
+             SqlExecuteScalar query = new SqlExecuteScalar("select ItemID from Portal_Discussion  where ModuleID="+GetModuleID(ItemID)+" and  DISPLAYORDER < '"+QuoteLiteral(GetDisplayOrder(ItemID))+"' order by DISPLAYORDER desc", typeof (Portal_Discussion));
+            return Convert.ToInt32(ActiveRecordBase.ExecuteQuery(query));
         }
 
         /// <summary>
@@ -133,8 +133,8 @@ namespace ASPNET.StarterKit.Portal.Model
         public static int GetNextMessageID(int ItemID)
         {
             
-            SqlExecuteScalar yo = new SqlExecuteScalar("select ItemID from Portal_Discussion  where ModuleID="+GetModuleID(ItemID)+" and  DISPLAYORDER > '"+QuoteLiteral(GetDisplayOrder(ItemID))+"' order by DISPLAYORDER asc", typeof (Portal_Discussion));
-            return Convert.ToInt32(ActiveRecordBase.ExecuteQuery(yo));
+            SqlExecuteScalar query = new SqlExecuteScalar("select ItemID from Portal_Discussion  where ModuleID="+GetModuleID(ItemID)+" and  DISPLAYORDER > '"+QuoteLiteral(GetDisplayOrder(ItemID))+"' order by DISPLAYORDER asc", typeof (Portal_Discussion));
+            return Convert.ToInt32(ActiveRecordBase.ExecuteQuery(query));
         }
 
         /// <summary>

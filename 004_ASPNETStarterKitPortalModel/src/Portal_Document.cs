@@ -118,9 +118,7 @@ namespace ASPNET.StarterKit.Portal.Model
         /// </summary>
         public static Portal_Document[] FindByModuleID(int ModuleID)
         {
-            System.Type objectType = typeof (Portal_Document);
-            Order[] orders = new Order[]{Order.Desc("ItemID")};
-            return (Portal_Document[]) ActiveRecordBase.FindAll(objectType, orders, Expression.Eq("ModuleID", ModuleID));
+            return (Portal_Document[]) ActiveRecordBase.FindAll(typeof (Portal_Document), new Order[]{Order.Desc("ItemID")}, Expression.Eq("ModuleID", ModuleID));
         }
 
         public static void Create(Portal_Document docu)

@@ -96,9 +96,7 @@ namespace ASPNET.StarterKit.Portal.Model
         /// </summary>
         public static Portal_Event[] FindByModuleID(int ModuleID)
         {
-            System.Type objectType = typeof (Portal_Event);
-            Order[] orders = new Order[]{Order.Desc("ItemID")};
-            return (Portal_Event[]) ActiveRecordBase.FindAll(objectType, orders, Expression.Eq("ModuleID", ModuleID));
+            return (Portal_Event[]) ActiveRecordBase.FindAll(typeof (Portal_Event), new Order[]{Order.Desc("ItemID")}, Expression.Eq("ModuleID", ModuleID));
         }
 
         public static void Create(Portal_Event even)

@@ -15,7 +15,7 @@ namespace ASPNET.StarterKit.Portal.Model
         private int _roleID;
         private int _portalID;
         private string _roleName;
-        private IList _user;
+        private IList _users;
 
         [PrimaryKey(PrimaryKeyType.Assigned)]
         public int RoleID
@@ -45,8 +45,8 @@ namespace ASPNET.StarterKit.Portal.Model
         [HasAndBelongsToMany(typeof(Portal_User), Table="Portal_UserRoles", ColumnKey="RoleID", ColumnRef="UserID", Inverse=true)]
         public IList Users
         {
-            get { return _user; }
-            set { _user = value;} 
+            get { return _users; }
+            set { _users = value;} 
         }
 
         public static Portal_Role[] FindAll()

@@ -15,7 +15,7 @@ namespace ASPNET.StarterKit.Portal.Model
         private string _name;
         private string _password;
         private string _email;
-        private IList _role;
+        private IList _roles;
 
         [PrimaryKey(PrimaryKeyType.Assigned)]
         public int UserID
@@ -55,8 +55,8 @@ namespace ASPNET.StarterKit.Portal.Model
         [HasAndBelongsToMany(typeof(Portal_Role), Table="Portal_UserRoles", ColumnKey="UserID", ColumnRef="RoleID")]
         public IList Roles
         {
-            get { return _role; }
-            set { _role = value;} 
+            get { return _roles; }
+            set { _roles = value;} 
         }
 
         public static Portal_User[] FindAll()
@@ -82,7 +82,7 @@ namespace ASPNET.StarterKit.Portal.Model
         /// </summary>
         public static Portal_User FindOneByEmail(string Email)
         {
-            return (Portal_User)ActiveRecordBase.FindOne(typeof (Portal_User), Expression.Eq("Email", Email));;
+            return (Portal_User)ActiveRecordBase.FindOne(typeof (Portal_User), Expression.Eq("Email", Email));
         }
 
         public static void Create(Portal_User user)
@@ -116,17 +116,15 @@ namespace ASPNET.StarterKit.Portal.Model
         /// </summary>
         public string Login(ICriterion[] c)
         {
-            string s;
             try
             {
                 Portal_User u = (Portal_User)ActiveRecordBase.FindOne(typeof (Portal_User), c);
-                s = u.Name;
+                return u.Name;
             } 
             catch
             {
                 return string.Empty;
             }
-            return s;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace ASPNET.StarterKit.Portal.Model
     public class SqlExecuteDataSet : ActiveRecordBaseQuery
     {
         private string _commandText;
-        public SqlExecuteDataSet(string commandText, Type obj) : base(obj)
+        public SqlExecuteDataSet(string commandText, Type type) : base(type)
         {
             _commandText = commandText;
         }
@@ -30,9 +30,9 @@ namespace ASPNET.StarterKit.Portal.Model
             SqlConnection connection = (SqlConnection)session.Connection;
 
             // The adapter opens the connection if it is closed and restores that state after Fill.
-            SqlDataAdapter command = new SqlDataAdapter(CommandText, connection);
-            System.Data.DataSet dataSet = new System.Data.DataSet();
-            ((System.Data.Common.DataAdapter)command).Fill(dataSet);
+            SqlDataAdapter adapter = new SqlDataAdapter(CommandText, connection);
+            DataSet dataSet = new DataSet();
+            adapter.Fill(dataSet);
 
             return dataSet;
         }
@@ -41,7 +41,7 @@ namespace ASPNET.StarterKit.Portal.Model
     public class SqlExecuteNonQuery : ActiveRecordBaseQuery
     {
         private string _commandText;
-        public SqlExecuteNonQuery(string commandText, Type obj) : base(obj)
+        public SqlExecuteNonQuery(string commandText, Type type) : base(type)
         {
             _commandText = commandText;
         }
@@ -65,7 +65,7 @@ namespace ASPNET.StarterKit.Portal.Model
     public class ExecuteReader : ActiveRecordBaseQuery
     {
         private string _commandText;
-        public ExecuteReader(string commandText, Type obj) : base(obj)
+        public ExecuteReader(string commandText, Type type) : base(type)
         {
             _commandText = commandText;
         }
@@ -91,7 +91,7 @@ namespace ASPNET.StarterKit.Portal.Model
     public class SqlExecuteScalar : ActiveRecordBaseQuery
     {
         private string _commandText;
-        public SqlExecuteScalar(string commandText, Type obj) : base(obj)
+        public SqlExecuteScalar(string commandText, Type type) : base(type)
         {
             _commandText = commandText;
         }
@@ -104,7 +104,6 @@ namespace ASPNET.StarterKit.Portal.Model
 
         public override object Execute(NHibernate.ISession session)
         {
-            SqlConnection connection = (SqlConnection)session.Connection;
             IDbCommand command = session.Connection.CreateCommand();
 
             try
