@@ -42,7 +42,7 @@ namespace InstallerActions{
 		private const string IIS_ROOT = "IIS://localhost/W3SVC/1/Root";
 		private const string IIS_CLASSNAME = "IIsWebVirtualDir";
 		/// <summary>
-		/// The flag values add up: Install passes 5, which is anonymous (1) plus NT (4).
+		/// The flag values add up: Install passes anonymous (1) plus NT (4), which is 5.
 		/// </summary>
 		private const int IIS_AUTHENTICATION_ANONYMOUS = 1;
 		private const int IIS_AUTHENTICATION_BASIC = 2;
@@ -184,7 +184,7 @@ namespace InstallerActions{
 
 				// The virtual directory gets default.aspx as its default page and AuthFlags 5.
 				if(bool.Parse(savedState[INSTALL_VDIR].ToString()))
-					InstallVirtualDirectory(IIS_ROOT, strApplicationName, IIS_CLASSNAME, "default.aspx", 5, bool.Parse(savedState[INSTALL_VDIR].ToString()));
+					InstallVirtualDirectory(IIS_ROOT, strApplicationName, IIS_CLASSNAME, "default.aspx", IIS_AUTHENTICATION_ANONYMOUS | IIS_AUTHENTICATION_NT, bool.Parse(savedState[INSTALL_VDIR].ToString()));
 			}
 		}
 

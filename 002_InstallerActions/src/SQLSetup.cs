@@ -129,21 +129,21 @@ namespace InstallerActions{
 		/// false, as it does for any connection error.
 		/// </summary>
 		public static bool DatabaseExists(string SQLInstance, string DatabaseName) {
-			SqlConnection t_NavisionMainConnection = new SqlConnection("Integrated Security=true;Database=master;Data Source=" + SQLInstance);
-			SqlCommand t_NavisionTestConnCMD = new SqlCommand("SELECT * FROM sysdatabases WHERE [name] = @name");
-			t_NavisionTestConnCMD.Parameters.AddWithValue("@name", DatabaseName);
+			SqlConnection connection = new SqlConnection("Integrated Security=true;Database=master;Data Source=" + SQLInstance);
+			SqlCommand command = new SqlCommand("SELECT * FROM sysdatabases WHERE [name] = @name");
+			command.Parameters.AddWithValue("@name", DatabaseName);
 			try{
-				t_NavisionMainConnection.Open();
-				t_NavisionTestConnCMD.Connection = t_NavisionMainConnection;
-				t_NavisionTestConnCMD.CommandType = CommandType.Text;
-				string one = t_NavisionTestConnCMD.ExecuteScalar().ToString();
-				t_NavisionMainConnection.Close();
+				connection.Open();
+				command.Connection = connection;
+				command.CommandType = CommandType.Text;
+				command.ExecuteScalar().ToString();
+				connection.Close();
 				return true;
 			} catch{
 				return false;
 			} finally{
-				t_NavisionTestConnCMD.Dispose();
-				t_NavisionMainConnection.Dispose();
+				command.Dispose();
+				connection.Dispose();
 			}
 		}
 	}
