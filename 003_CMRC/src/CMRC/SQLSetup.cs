@@ -127,8 +127,7 @@ namespace CMRC
 		/// <param name="saPwd"></param>
 		public static void RunSql(string sql, string DbServer, string saLogin, string saPwd)
 		{
-			String connectionStr = SQL_AUTH_CONNECTION;  
-			SqlConnection conn = new SqlConnection(String.Format(connectionStr,DbServer,saLogin,saPwd,"master") );
+			SqlConnection conn = new SqlConnection(String.Format(SQL_AUTH_CONNECTION,DbServer,saLogin,saPwd,"master") );
 			SqlCommand objCmd = new SqlCommand(sql, conn);
 
 			// check if we need to run a sequential series of commands
@@ -223,7 +222,7 @@ namespace CMRC
 				conn.Open();
 				objCmd.Connection = conn;
 				objCmd.CommandType = CommandType.Text;
-				string retVal = objCmd.ExecuteScalar().ToString();
+				objCmd.ExecuteScalar().ToString();
 				conn.Close();
 				return DBState.Success;
 			}

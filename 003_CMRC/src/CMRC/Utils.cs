@@ -166,7 +166,7 @@ namespace CMRC
 				Run(cmd, ""); 
 			else
 			{
-				bool noTimeout = (timeoutSeconds > 0);
+				bool hasTimeout = (timeoutSeconds > 0);
 				string tempFile = null; 
 				if(useTempFile)
 				{
@@ -191,7 +191,7 @@ namespace CMRC
 					int result = -1;
 					object[] methodArgs = {cmd, null, startup, result};
 					targetProcess.InvokeMethod("Create", methodArgs );
-					if(noTimeout)
+					if(hasTimeout)
 					{
 						int pid = Convert.ToInt32(methodArgs[3]);
 						DateTime abort = DateTime.Now.AddSeconds(timeoutSeconds);
@@ -270,7 +270,7 @@ namespace CMRC
 				count++;
 			}
 
-			//2 copy all subdirectories
+			//3 copy all subdirectories
 			string[] dirs = Directory.GetDirectories(source); // no pattern here!
 			foreach (string dir in dirs)
 			{
@@ -342,7 +342,7 @@ namespace CMRC
 		/// <param name="machine"></param>
 		public static bool IsNETFrameworkInstalled(string machine)
 		{	 
-			bool F = false;
+			bool installed = false;
 			
 			try
 			{
@@ -352,14 +352,14 @@ namespace CMRC
 				RegistryKey netkey = hive.OpenSubKey(
 					@"SOFTWARE\Microsoft\.NETFramework\policy\"); 
 				if(netkey != null)
-					F=true; 
+					installed=true; 
 			}
 			catch (Exception ex)
 			{
 				throw ex;
 			}
 
-			return F;
+			return installed;
 			
 		}
 		
@@ -421,10 +421,10 @@ namespace CMRC
 		/// <param name="vdir"></param>
 		/// <param name="vclass"></param>
 		/// <param name="defPage"></param>
-		/// <param name="phycisalPath"></param>
+		/// <param name="physicalPath"></param>
 		/// <param name="authentication"></param>
 		public static void CreateWebSite(string iisroot, string siteName, string vdir, 
-			string vclass, string defPage, string phycisalPath, 
+			string vclass, string defPage, string physicalPath, 
 			int authentication)
 		{
 			string portalPath = string.Empty;
@@ -468,7 +468,7 @@ namespace CMRC
 			portal.Properties["DontLog"][0] = true;
 			portal.Properties["EnableDefaultDoc"][0] = true;
 			portal.Properties["EnableDirBrowsing"][0] = false;
-			portal.Properties["Path"][0] = phycisalPath; 
+			portal.Properties["Path"][0] = physicalPath; 
 			portal.Properties["AuthFlags"][0] = authentication;
 			portal.Properties["AccessWrite"][0] = false;
 			portal.Properties["AccessScript"][0] = true;

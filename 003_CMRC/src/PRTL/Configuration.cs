@@ -336,7 +336,7 @@ namespace PRTL
 			}
 		}
 
-		void InstallDBComponents(string dbFilesSourcePath, string dbServer, string dbInstance, string saUser, string saPwd, string dbOwnerLogin, string  dbOwnerPwd)
+		void InstallDBComponents(string dbFilesSourcePath, string dbServer, string dbName, string saUser, string saPwd, string dbOwnerLogin, string  dbOwnerPwd)
 		{
 			string[] files = null;
 			ArrayList fileNames = new ArrayList();
@@ -351,7 +351,7 @@ namespace PRTL
 			string[] fileName = new String[files.Length];
 			try
 			{
-				Utils.Log(string.Format("Start Installing Database: {0}.{1} ...", dbServer, dbInstance));
+				Utils.Log(string.Format("Start Installing Database: {0}.{1} ...", dbServer, dbName));
 				for(int i=0;i<files.Length;i++)
 				{
 					fileName[i] =  Guid.NewGuid().ToString() + files[i];
@@ -360,7 +360,7 @@ namespace PRTL
 					
 					File.Copy(source,target,true);
 					
-					UpdateFile(target,"~~##PRTLStarterKitDB##~~",dbInstance);					
+					UpdateFile(target,"~~##PRTLStarterKitDB##~~",dbName);					
 					UpdateFile(target,"~~##PRTLStarterKitUser##~~",dbOwnerLogin);
 					UpdateFile(target,"~~##PRTLUserPWD##~~",dbOwnerPwd);
 				}
@@ -423,7 +423,7 @@ namespace PRTL
 				CopyFilesAndCreateDirs(webFilesSourcePath, miscPath, copyTarget );
 
 				//Updated Web.config file
-				UpdateWebConfig(copyTarget, miscPath, _webConnectionString, _variables[ASP_IMPERSONATE_ID].ToString(), _variables[ASP_IMPERSONATE_PWD],vdir);
+				UpdateWebConfig(copyTarget, miscPath, _webConnectionString, _variables[ASP_IMPERSONATE_ID], _variables[ASP_IMPERSONATE_PWD],vdir);
 								
 				//Modify EditHtml.aspx for Validate Request = false
 				UpdateEditHtmlPage(iisServer, copyTarget);
@@ -434,7 +434,7 @@ namespace PRTL
 				//Create Virtual Directory and point to the web target path
 				Utils.CreateWebSite(machinePath, site, vdir, "IIsWebVirtualDir", defaultPage, webTargetPath, 5);
 
-				SetPortalCfgProps(iisServer, machinePath, site, vdir, webTargetPath, _variables[ASP_IMPERSONATE_ID].ToString());
+				SetPortalCfgProps(iisServer, machinePath, site, vdir, webTargetPath, _variables[ASP_IMPERSONATE_ID]);
 
 			}
 			catch(Exception e)
@@ -578,7 +578,7 @@ namespace PRTL
                 System.Version newVersion = new Version(1,1,4322);
                 try
                 {
-                    Utils.VerifyNETFramework(_variables[IIS_SERVER].ToString(), newVersion);
+                    Utils.VerifyNETFramework(_variables[IIS_SERVER], newVersion);
                     UpdateFile(Path.Combine(websourcepath,"Web.config"), validateReqToken, "<pages validateRequest=\"true\" />");
                 }
                 catch
@@ -665,7 +665,7 @@ namespace PRTL
 			DirectoryEntry site = Utils.LocateWebsite(machine, website , vdir);
 
 			string webPath=(string)site.Properties["Path"][0];
-			string path2 = Path.Combine(webPath,"web.config");
+			string webConfigPath = Path.Combine(webPath,"web.config");
 
 			System.Management.PutOptions myPutOptions=new System.Management.PutOptions();
 			myPutOptions.Type = System.Management.PutType.UpdateOrCreate;
@@ -679,15 +679,15 @@ namespace PRTL
 
 				ManagementClass appsettings = new ManagementClass("appsettings");
 				string fileURI;
-				fileURI = string.Format("file://" + Utils.FixPath(path2));
+				fileURI = string.Format("file://" + Utils.FixPath(webConfigPath));
 
-				System.Management.ManagementObject test = appsettings.CreateInstance();
-				test["Directive"] = 0;
-				test["key"] = "ConnectionString";
-				test["Selector"] = fileURI;
-				test["value"] = webDBString;
-				test.Put(myPutOptions);
-				test.Dispose();
+				System.Management.ManagementObject setting = appsettings.CreateInstance();
+				setting["Directive"] = 0;
+				setting["key"] = "ConnectionString";
+				setting["Selector"] = fileURI;
+				setting["value"] = webDBString;
+				setting.Put(myPutOptions);
+				setting.Dispose();
 			}	
 			catch(Exception e)
 			{
@@ -754,22 +754,22 @@ namespace PRTL
 			string exePath = Path.Combine(_webdir,@"ntrights.exe");
 			string param1 = " -u " + userLogin + " -m \\" + targetServer + " +r ";
 			
-			string ntrights_url = "SeNetworkLogonRight";
-			string ntrights_url2 = "SeBatchLogonRight";
-			string ntrights_url3 = "SeServiceLogonRight";
-			string ntrights_url4 = "SeDenyInteractiveLogonRight";
+			string networkLogonRight = "SeNetworkLogonRight";
+			string batchLogonRight = "SeBatchLogonRight";
+			string serviceLogonRight = "SeServiceLogonRight";
+			string denyInteractiveLogonRight = "SeDenyInteractiveLogonRight";
 						
 			try
 			{
 				Utils.CreateLocalUserAccount(targetServer, userLogin, userPwd);
 				
-				Utils.Execute(exePath + param1 + ntrights_url, targetServer, 0, false);
+				Utils.Execute(exePath + param1 + networkLogonRight, targetServer, 0, false);
 				
-				Utils.Execute(exePath + param1 + ntrights_url2, targetServer, 0, false);
+				Utils.Execute(exePath + param1 + batchLogonRight, targetServer, 0, false);
 			
-				Utils.Execute(exePath + param1 + ntrights_url3, targetServer, 0, false);
+				Utils.Execute(exePath + param1 + serviceLogonRight, targetServer, 0, false);
 			
-				Utils.Execute(exePath + param1 + ntrights_url4, targetServer, 0, false);
+				Utils.Execute(exePath + param1 + denyInteractiveLogonRight, targetServer, 0, false);
 				
 			}
 			catch(Exception e)
