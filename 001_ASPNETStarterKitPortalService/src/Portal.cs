@@ -457,7 +457,6 @@ namespace ASPNET.StarterKit.Portal.Service
         /// <summary>
         /// Roles are grouped by portal, not by module, so this lookup takes a PortalID where the
         /// other record types use a ModuleID.
-        /// Roles are grouped by portal; this returns every role for one portal ID.
         /// </summary>
         Portal_Role[] FindByPortalID(int PortalID);
         void Create(Portal_Role role);
@@ -524,7 +523,6 @@ namespace ASPNET.StarterKit.Portal.Service
 		/// <summary>
 		/// This returns every user stored under the given address, so the result can hold more than
 		/// one entry.
-		/// Returns an array, so the contract allows several users to share one e-mail address.
 		/// </summary>
 		Portal_User [] FindByEmail(String Email);
 		/// <summary>
