@@ -44,7 +44,7 @@ namespace Portal.Tests
         {
             string dir = PrtlTests.NewFolder();
             Directory.CreateDirectory(Path.Combine(dir, "Setup"));
-            foreach (string file in Directory.GetFiles(Path.Combine(SqlServerFixture.RepoRoot(), "002_InstallerActions", "Setup")))
+            foreach (string file in Directory.GetFiles(Path.Combine(SqlServerFixture.RepoRoot(), "InstallerActions", "Setup")))
                 File.Copy(file, Path.Combine(dir, "Setup", Path.GetFileName(file)));
             Directory.CreateDirectory(Path.Combine(dir, "Portal", "DesktopModules"));
             File.WriteAllText(Path.Combine(dir, "Portal", "web.config"), "<location path=\"%APP_PATH_TO_REPLACE%\" />");

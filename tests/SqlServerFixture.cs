@@ -73,13 +73,13 @@ namespace Portal.Tests
         }
 
         /// <summary>
-        /// Runs PRTL.exe INSTALL_OPTION=DB on a copy of 003_CMRC/db, which is left in
+        /// Runs PRTL.exe INSTALL_OPTION=DB on a copy of CMRC/db, which is left in
         /// DbFilesDir.
         /// </summary>
         public int InstallDatabase(string dbName, string owner, string saPassword, out string output)
         {
             DbFilesDir = PrtlTests.NewFolder();
-            foreach (string file in Directory.GetFiles(Path.Combine(RepoRoot(), "003_CMRC", "db")))
+            foreach (string file in Directory.GetFiles(Path.Combine(RepoRoot(), "CMRC", "db")))
                 File.Copy(file, Path.Combine(DbFilesDir, Path.GetFileName(file)));
             return PrtlTests.RunPrtl(DbFilesDir, out output, "INSTALL_OPTION=DB", "DB_FILES_DIR=" + DbFilesDir, "DB_SERVER=" + Server,
                 "DB_NAME=" + dbName, "DB_OWNER_LOGIN=" + owner, "DB_OWNER_PWD=" + OwnerPassword, "SQL_ADMIN_USER=sa", "SQL_ADMIN_PWD=" + saPassword);
